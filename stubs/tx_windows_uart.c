@@ -1,7 +1,7 @@
 /*
  * Stand-in for the scanner's native library (tx_windows_uart.dll) and for the scanner behind it,
  * so that src/demo runs on this machine. It is not the real library and speaks no real protocol.
- * It exports the 35 functions that src/demo/Program.cs imports, cdecl, with the same signatures.
+ * It exports the 39 functions that src/demo/Program.cs imports, cdecl, with the same signatures.
  *
  * The port named in TS_UART_T is a path on this machine (a pty made by socat, a serial device or
  * a FIFO). Every line that arrives on it (ended by \n or \r) is one code the scanner read; it is
@@ -68,7 +68,7 @@ static struct timespec s_decodeDeadline; /* zero: the once decode has no time li
 
 /* A callback from the reader runs on a thread of its own that ends at once: Mono keeps a native
  * thread that entered managed code attached until it ends, and waits for it when the program quits. */
-typedef struct { decode_data_cb decodeCb; comm_state_cb commCb; uint8_t *pBuf; int iLen; } callback_t;
+typedef struct { decode_data_cb decodeCb; uint8_t *pBuf; int iLen; comm_state_cb commCb; uint8_t ucState; } callback_t;
 
 static void *callback_main(void *arg)
 {
@@ -76,7 +76,7 @@ static void *callback_main(void *arg)
     if (pCall->decodeCb)
         pCall->decodeCb(0, pCall->pBuf, pCall->iLen);
     else
-        pCall->commCb((uint8_t)pCall->iLen);
+        pCall->commCb(pCall->ucState);
     return NULL;
 }
 
@@ -169,7 +169,7 @@ static void *reader_main(void *arg)
         if (n <= 0)
         {
             if (s_commCb) /* the other end hung up */
-                run_callback((callback_t){ .commCb = s_commCb, .iLen = 0 });
+                run_callback((callback_t){ .commCb = s_commCb, .ucState = 0 });
             break;
         }
         for (ssize_t i = 0; i < n; i++)
@@ -289,8 +289,6 @@ int tx_scanner_deinit(void)
 {
     if (s_fd >= 0)
         tx_scanner_uart_close();
-    s_decodeCb = NULL;
-    s_commCb = NULL;
     return 0;
 }
 

@@ -64,27 +64,17 @@ static char s_portName[33];
 static pthread_t s_reader;
 static volatile int s_readerRun;
 static int s_decodeMode = DECODE_OFF;
-static struct timespec s_decodeDeadline; /* zero: the once decode has no time limit */
+static long long s_decodeDeadlineMs; /* 0: the once decode has no time limit */
 
-/* A callback from the reader runs on a thread of its own that ends at once: Mono keeps a native
- * thread that entered managed code attached until it ends, and waits for it when the program quits. */
-typedef struct { decode_data_cb decodeCb; uint8_t *pBuf; int iLen; comm_state_cb commCb; uint8_t ucState; } callback_t;
+/* The decode callback runs on a thread of its own that ends at once, not on the reader: Mono keeps
+ * a native thread that entered managed code attached until it ends, and waits for it at quit. */
+typedef struct { decode_data_cb cb; uint8_t *pBuf; int iLen; } decode_call_t;
 
-static void *callback_main(void *arg)
+static void *decode_call_main(void *arg)
 {
-    callback_t *pCall = arg;
-    if (pCall->decodeCb)
-        pCall->decodeCb(0, pCall->pBuf, pCall->iLen);
-    else
-        pCall->commCb(pCall->ucState);
+    decode_call_t *pCall = arg;
+    pCall->cb(0, pCall->pBuf, pCall->iLen);
     return NULL;
-}
-
-static void run_callback(callback_t call)
-{
-    pthread_t thread;
-    if (pthread_create(&thread, NULL, callback_main, &call) == 0)
-        pthread_join(thread, NULL);
 }
 
 static void report_state(uint8_t ucState)
@@ -102,14 +92,11 @@ static int copy_text(uint8_t *pBuf, int iLen, const char *text)
     return n;
 }
 
-static int deadline_passed(void)
+static long long now_ms(void)
 {
     struct timespec now;
-    if (s_decodeDeadline.tv_sec == 0 && s_decodeDeadline.tv_nsec == 0)
-        return 0;
     clock_gettime(CLOCK_MONOTONIC, &now);
-    return now.tv_sec > s_decodeDeadline.tv_sec
-        || (now.tv_sec == s_decodeDeadline.tv_sec && now.tv_nsec >= s_decodeDeadline.tv_nsec);
+    return now.tv_sec * 1000LL + now.tv_nsec / 1000000;
 }
 
 /* One line read from the port is one code: delivered with prefix and suffix, or dropped. */
@@ -117,10 +104,11 @@ static void deliver_code(const uint8_t *pLine, int iLen)
 {
     uint8_t buf[DECODE_BUF_LEN];
     int n = 0;
-    decode_data_cb cb;
+    decode_call_t call;
+    pthread_t thread;
 
     pthread_mutex_lock(&s_lock);
-    if (s_decodeMode == DECODE_ONCE && deadline_passed())
+    if (s_decodeMode == DECODE_ONCE && s_decodeDeadlineMs && now_ms() >= s_decodeDeadlineMs)
         s_decodeMode = DECODE_OFF;
     if (s_decodeMode == DECODE_OFF)
     {
@@ -143,10 +131,10 @@ static void deliver_code(const uint8_t *pLine, int iLen)
         memcpy(buf + n, s_cur.suffix, s_cur.suffixLen);
         n += s_cur.suffixLen;
     }
-    cb = s_decodeCb;
+    call = (decode_call_t){ .cb = s_decodeCb, .pBuf = buf, .iLen = n };
     pthread_mutex_unlock(&s_lock);
-    if (cb)
-        run_callback((callback_t){ .decodeCb = cb, .pBuf = buf, .iLen = n });
+    if (call.cb && pthread_create(&thread, NULL, decode_call_main, &call) == 0)
+        pthread_join(thread, NULL);
 }
 
 static void *reader_main(void *arg)
@@ -168,8 +156,7 @@ static void *reader_main(void *arg)
             continue;
         if (n <= 0)
         {
-            if (s_commCb) /* the other end hung up */
-                run_callback((callback_t){ .commCb = s_commCb, .ucState = 0 });
+            report_state(0); /* the other end hung up; this thread ends right after, so Mono lets it go */
             break;
         }
         for (ssize_t i = 0; i < n; i++)
@@ -315,18 +302,7 @@ static int start_decode(int iMode)
     if (s_fd >= 0 && s_cur.scanOn)
     {
         s_decodeMode = iMode;
-        memset(&s_decodeDeadline, 0, sizeof s_decodeDeadline);
-        if (iMode == DECODE_ONCE && s_cur.onceScanTime > 0)
-        {
-            clock_gettime(CLOCK_MONOTONIC, &s_decodeDeadline);
-            s_decodeDeadline.tv_sec += s_cur.onceScanTime / 1000;
-            s_decodeDeadline.tv_nsec += (long)(s_cur.onceScanTime % 1000) * 1000000L;
-            if (s_decodeDeadline.tv_nsec >= 1000000000L)
-            {
-                s_decodeDeadline.tv_sec++;
-                s_decodeDeadline.tv_nsec -= 1000000000L;
-            }
-        }
+        s_decodeDeadlineMs = iMode == DECODE_ONCE && s_cur.onceScanTime > 0 ? now_ms() + s_cur.onceScanTime : 0;
         ret = 0;
     }
     pthread_mutex_unlock(&s_lock);

@@ -105,6 +105,9 @@ namespace DemoTests
         [InlineData(new[] { "6", "2500", "1" }, "7", "tx_scanner_get_heartbeat_wait_ack_time:2500")]
         // The setcode switch has no getter: g only marks the point by which a fail line would show.
         [InlineData(new[] { "1", "11" }, "g", "tx_scanner_get_trigger_mode:0")]
+        // The command and its digits or value on one line, as in the menu's examples.
+        [InlineData(new[] { "f21" }, "g", "tx_scanner_get_trigger_mode:2")]
+        [InlineData(new[] { "u1234", "1" }, "v", "tx_scanner_get_once_scan_time:1234")]
         public void Setting_SetThenGet(string[] set, string get, string expected)
         {
             using var s = new DemoSession();
@@ -156,13 +159,17 @@ namespace DemoTests
         }
 
         [Fact]
-        public void Setting_OutOfRangeFailsAndChangesNothing()
+        public void Setting_BadValueFailsAndChangesNothing()
         {
             using var s = new DemoSession();
             s.Type("w", "150", "1");
             s.WaitFor("tx_scanner_set_beep_volume fail!!!");
             s.Type("x");
             s.WaitFor("tx_scanner_get_beep_volume:50");
+            s.Type("u", "", "1"); // Enter with no value
+            s.WaitFor("tx_scanner_set_suffix_state fail!!!");
+            s.Type("v");
+            s.WaitFor("tx_scanner_get_once_scan_time:3000");
         }
     }
 }

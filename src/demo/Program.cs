@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text;
 using System.Runtime.InteropServices;
 
@@ -223,8 +224,41 @@ namespace demo
         private static extern int tx_scanner_get_heartbeat_wait_ack_time();
 
         /// <summary>
+        /// The menu's console input. What followed the command key on its line is read first, so a
+        /// command and its digits on one line (f01, u1000) read as the key alone followed by them.
+        /// </summary>
+        private sealed class MenuInput : TextReader
+        {
+            private readonly TextReader m_input;
+            public string strRest = "";
+
+            public MenuInput(TextReader input)
+            {
+                m_input = input;
+            }
+
+            public override int Read()
+            {
+                if (strRest.Length == 0)
+                    return m_input.Read();
+                int c = strRest[0];
+                strRest = strRest.Substring(1);
+                return c;
+            }
+
+            public override string ReadLine()
+            {
+                if (strRest.Length == 0)
+                    return m_input.ReadLine();
+                string line = strRest;
+                strRest = "";
+                return line;
+            }
+        }
+
+        /// <summary>
         /// Reads the port settings, initialises the library, opens the port, then runs a
-        /// one-command-per-line menu until q is entered.
+        /// one-command-per-line menu until q is entered or the input ends.
         /// </summary>
         static void Main(string[] args)
         {
@@ -407,12 +441,22 @@ namespace demo
             Console.Write("7:get heartbeat wait ack time\r\n");                        
             Console.Write("q:quit\r\n");
             Console.Write("******************************************************\r\n");
+            MenuInput menuInput = new MenuInput(Console.In);
+            Console.SetIn(menuInput);
             while (true)
             {
-                // Each command is read as a whole line, and only exact single-key lines match a
-                // case. Upper and lower case letters share a branch. Any other line, including an
-                // empty one, falls through and the loop waits for the next line.
-                switch(Console.ReadLine())
+                // Each command is read as a whole line, and its first character picks the case;
+                // the rest of the line is what the command reads first. Upper and lower case
+                // letters share a branch. An empty line or an unknown key falls through and the
+                // loop waits for the next line. The end of input quits, as q does.
+                menuInput.strRest = "";
+                inputStr = Console.ReadLine();
+                if (inputStr != null && inputStr.Length > 1)
+                {
+                    menuInput.strRest = inputStr.Substring(1);
+                    inputStr = inputStr.Substring(0, 1);
+                }
+                switch(inputStr)
                 {
                     case "A":
                     case "a":
@@ -470,10 +514,10 @@ namespace demo
                         break;
                     case "F":
                     case "f":
-                        // The two parameter characters are taken from the console input that
-                        // follows the command line, one character per Read. The line end after
-                        // them stays buffered and is picked up by the next ReadLine as an empty
-                        // line.
+                        // The two parameter characters are taken from the rest of the command line,
+                        // or else from the console input that follows it, one character per Read.
+                        // From the console, the line end after them stays buffered and is picked
+                        // up by the next ReadLine as an empty line.
                         ucValue = (byte)Console.Read();/*读取key值*/
                         isSave = (byte)Console.Read();/*读取key值*/
                         // Subtracting 0x30 turns an ASCII digit into its value, for example '1'
@@ -540,8 +584,7 @@ namespace demo
                         // equals the string length.
                         string strTmp = "ABC";
                         byte[] tmpByteArr = System.Text.Encoding.ASCII.GetBytes(strTmp);
-                        // ucEnPrefix keeps this length (3) for later reads of both prefix and
-                        // suffix. It is 0 until l or p has run.
+                        // ucEnPrefix holds this length (3) for the call.
                         ucEnPrefix = (byte)strTmp.Length;
                         ret = tx_scanner_set_prefix(tmpByteArr, ucEnPrefix, ucValue);
                         if (ret < 0)
@@ -552,9 +595,9 @@ namespace demo
                         // The buffer is cleared first so stale bytes from an earlier prefix or
                         // suffix read do not linger.
                         Array.Clear(pTmpAddStr, 0, pTmpAddStr.Length);
-                        // The read length is the last length set by l or p, not the buffer size.
-                        // Only ret is printed, not the buffer contents.
-                        ret = tx_scanner_get_prefix(pTmpAddStr, ucEnPrefix);                        
+                        // The read length is the buffer size. Only ret is printed, not the buffer
+                        // contents.
+                        ret = tx_scanner_get_prefix(pTmpAddStr, (byte)pTmpAddStr.Length);                        
                         Console.Write("tx_scanner_get_prefix:{0}\r\n", ret);
                         break;
                     case "N":
@@ -581,8 +624,7 @@ namespace demo
                         ucValue = (byte)Console.Read();/*读取key值*/
                         ucValue = (byte)(ucValue - 0x30);
                         Console.Write("{0}\r\n", ucValue);
-                        // The suffix is fixed to "CBA". It overwrites ucEnPrefix, so prefix and
-                        // suffix reads share the last length set.
+                        // The suffix is fixed to "CBA", and ucEnPrefix holds its length.
                         string strTmp1 = "CBA";
                         byte[] tmpByteArr1 = System.Text.Encoding.ASCII.GetBytes(strTmp1);
                         ucEnPrefix = (byte)strTmp1.Length;
@@ -593,9 +635,9 @@ namespace demo
                     case "R":
                     case "r":
                         Array.Clear(pTmpAddStr, 0, pTmpAddStr.Length);
-                        // Reads ucEnPrefix bytes into the cleared buffer. Only the return code is
-                        // shown.
-                        ret = tx_scanner_get_suffix(pTmpAddStr, ucEnPrefix);
+                        // Reads up to the buffer size into the cleared buffer. Only the return code
+                        // is shown.
+                        ret = tx_scanner_get_suffix(pTmpAddStr, (byte)pTmpAddStr.Length);
                         Console.Write("tx_scanner_get_suffix:{0}\r\n", ret);
                         break;
                     case "S":
@@ -621,16 +663,17 @@ namespace demo
                         // The time is read as a full line and the save flag as the single
                         // character after it. This is why the menu says value, Enter, then flag.
                         inputStr = Console.ReadLine();
-                        // uint.Parse throws on empty, non-numeric or negative input, and that
-                        // exception ends the program.
-                        uiValue = uint.Parse(inputStr);/*读取key值*/
+                        // Empty, non-numeric or negative input is not parsed, and the command fails
+                        // after the save flag is read.
+                        ret = uint.TryParse(inputStr, out uiValue) ? 0 : -1;/*读取key值*/
                         isSave = (byte)Console.Read();/*读取key值*/
                         isSave = (byte)(isSave - 0x30);
                         Console.Write("{0},{1}\r\n", uiValue, isSave);
                         // The ushort cast keeps only the low 16 bits, for example 70000 becomes
                         // 4464. The value then widens back to int for the call. A time of 0 means
                         // no limit, per the menu.
-                        ret = tx_scanner_set_once_scan_time((ushort)uiValue, isSave);
+                        if (ret == 0)
+                            ret = tx_scanner_set_once_scan_time((ushort)uiValue, isSave);
                         if (ret < 0)
                             Console.Write("tx_scanner_set_suffix_state fail!!!\r\n");
                         break;
@@ -642,13 +685,14 @@ namespace demo
                     case "W":
                     case "w":
                         inputStr = Console.ReadLine();
-                        // byte.Parse throws on anything outside 0..255. The menu range is 0..100,
-                        // with 0 meaning silent.
-                        ucValue = byte.Parse(inputStr);/*读取key值*/
+                        // Anything but a number in 0..255 is not parsed and fails the command. The
+                        // menu range is 0..100, with 0 meaning silent.
+                        ret = byte.TryParse(inputStr, out ucValue) ? 0 : -1;/*读取key值*/
                         isSave = (byte)Console.Read();/*读取key值*/
                         isSave = (byte)(isSave - 0x30);
                         Console.Write("{0},{1}\r\n", ucValue, isSave);
-                        ret = tx_scanner_set_beep_volume(ucValue, isSave);
+                        if (ret == 0)
+                            ret = tx_scanner_set_beep_volume(ucValue, isSave);
                         if (ret < 0)
                             Console.Write("tx_scanner_set_beep_volume fail!!!\r\n");
                         break;
@@ -709,11 +753,12 @@ namespace demo
                         inputStr = Console.ReadLine();
                         // Parsed as uint and then cast to int. Values above int.MaxValue wrap
                         // negative, for example 2147483648 becomes -2147483648.
-                        uiValue = uint.Parse(inputStr);/*读取key值*/
+                        ret = uint.TryParse(inputStr, out uiValue) ? 0 : -1;/*读取key值*/
                         isSave = (byte)Console.Read();/*读取key值*/
                         isSave = (byte)(isSave - 0x30);
                         // Unlike the scan-time command, nothing is echoed before the call.
-                        ret = tx_scanner_set_heartbeat_gap_time((int)uiValue, isSave);
+                        if (ret == 0)
+                            ret = tx_scanner_set_heartbeat_gap_time((int)uiValue, isSave);
                         if (ret < 0)
                             Console.Write("tx_scanner_set_heartbeat_gap_time fail!!!\r\n");
                         break;
@@ -725,10 +770,11 @@ namespace demo
                         inputStr = Console.ReadLine();
                         // The same parse-and-cast rules as the gap time apply. Values above
                         // int.MaxValue reach the library as negative ints.
-                        uiValue = uint.Parse(inputStr);/*读取key值*/
+                        ret = uint.TryParse(inputStr, out uiValue) ? 0 : -1;/*读取key值*/
                         isSave = (byte)Console.Read();/*读取key值*/
                         isSave = (byte)(isSave - 0x30);
-                        ret = tx_scanner_set_heartbeat_wait_ack_time((int)uiValue, isSave);
+                        if (ret == 0)
+                            ret = tx_scanner_set_heartbeat_wait_ack_time((int)uiValue, isSave);
                         if (ret < 0)
                             Console.Write("tx_scanner_set_heartbeat_wait_ack_time fail!!!\r\n");
                         break;
@@ -738,8 +784,10 @@ namespace demo
                         break;                    
                     case "Q":
                     case "q":               
-                        // Leaves Main straight from the loop. The calls after this point are never
-                        // reached.
+                    case null:
+                        // Closes the port and releases the library, then leaves Main.
+                        tx_scanner_uart_close();
+                        tx_scanner_deinit();
                         return;
                 }
             }

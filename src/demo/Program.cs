@@ -31,17 +31,10 @@ namespace demo
         /// </summary>
         private static int tx_scanner_sdk_decode_data_cb(Byte ucCodeType, Byte[] pBuf, int uiBufLen)
         {
-            // Copies exactly uiBufLen bytes so the string holds only the reported data and not the
-            // rest of the 8192-byte marshalled buffer.
-            Byte[] pTmp = new byte[uiBufLen];
-            for(int i=0;i<uiBufLen;i++)
-            {
-                pTmp[i] = pBuf[i];
-            }            
-
-            // Decodes with the system ANSI code page, so non-ASCII barcode content is shown
+            // Decodes only the uiBufLen reported bytes, not the rest of the 8192-byte marshalled
+            // buffer, with the system ANSI code page, so non-ASCII barcode content is shown
             // according to the local Windows settings.
-            string buf = Encoding.Default.GetString(pTmp, 0, uiBufLen);
+            string buf = Encoding.Default.GetString(pBuf, 0, uiBufLen);
 
             // Prints the running count, the code type byte, the length and the text.
             Console.WriteLine("[{0}][{1}]len:{2},data:{3}", ++s_uiDecodeCnt, ucCodeType, uiBufLen, buf);

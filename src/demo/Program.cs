@@ -261,7 +261,6 @@ namespace demo
 
             uint uiValue;
             
-            byte ucEnPrefix = 0;
             byte[] pVersion = new byte[128];
             byte[] appVersion = new byte[128];
             byte[] pProduct = new byte[512];
@@ -575,11 +574,9 @@ namespace demo
                         Console.Write("{0}\r\n", ucValue);
                         // The prefix is fixed to "ABC". It is ASCII-encoded, so its byte count
                         // equals the string length.
-                        string strTmp = "ABC";
-                        byte[] tmpByteArr = System.Text.Encoding.ASCII.GetBytes(strTmp);
-                        // ucEnPrefix holds this length (3) for the call.
-                        ucEnPrefix = (byte)strTmp.Length;
-                        ret = tx_scanner_set_prefix(tmpByteArr, ucEnPrefix, ucValue);
+                        string strPrefix = "ABC";
+                        byte[] pPrefix = System.Text.Encoding.ASCII.GetBytes(strPrefix);
+                        ret = tx_scanner_set_prefix(pPrefix, (byte)strPrefix.Length, ucValue);
                         if (ret < 0)
                             Console.Write("tx_scanner_set_prefix fail!!!\r\n");
                         break;
@@ -617,11 +614,10 @@ namespace demo
                         ucValue = (byte)Console.Read();/*读取key值*/
                         ucValue = (byte)(ucValue - 0x30);
                         Console.Write("{0}\r\n", ucValue);
-                        // The suffix is fixed to "CBA", and ucEnPrefix holds its length.
-                        string strTmp1 = "CBA";
-                        byte[] tmpByteArr1 = System.Text.Encoding.ASCII.GetBytes(strTmp1);
-                        ucEnPrefix = (byte)strTmp1.Length;
-                        ret = tx_scanner_set_suffix(tmpByteArr1, ucEnPrefix, ucValue);
+                        // The suffix is fixed to "CBA".
+                        string strSuffix = "CBA";
+                        byte[] pSuffix = System.Text.Encoding.ASCII.GetBytes(strSuffix);
+                        ret = tx_scanner_set_suffix(pSuffix, (byte)strSuffix.Length, ucValue);
                         if (ret < 0)
                             Console.Write("tx_scanner_set_suffix fail!!!\r\n");
                         break;

@@ -48,7 +48,7 @@ namespace demo
         /// Reports connection state changes from the native side. The byte is printed raw, without
         /// interpretation.
         /// </summary>
-        private static void tx_scanner_sdk_comm_state_cb_fun(Byte ucState)
+        private static void tx_scanner_sdk_comm_state_cb(Byte ucState)
         {           
             Console.WriteLine("scanner comm state:{0}", ucState);
         }
@@ -284,7 +284,7 @@ namespace demo
             tx_scanner_decode_data_fun_register(s_fDecodeDataCb);
 
             //注册通信状态回调函数
-            s_fCommStateCb = tx_scanner_sdk_comm_state_cb_fun;
+            s_fCommStateCb = tx_scanner_sdk_comm_state_cb;
             tx_scanner_comm_state_fun_register(s_fCommStateCb);
 
             //打开串口: 初始化为Com3,115200,(8-bit),(1-bit),(NONE)
